@@ -1,7 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Data;
-using Common;
+using static DORROVIA.WHS.BusinessLogicLayer.Common;
 
 
 namespace DORROVIA.WHS.BusinessLogicLayer.admin.catalogue 
