@@ -58,6 +58,7 @@ public sealed class TdsServer : IDisposable
 
     void Serve(TcpClient client)
     {
+        client.NoDelay = true;
         using (client)
         using (var stream = client.GetStream())
         {
