@@ -95,7 +95,7 @@ public sealed class TdsServer : IDisposable
                 Done(w, 0xFD, 0, 0);
                 break;
             case 0x01: // SQL batch
-                Respond(w, 0xFD, () => engine.RunBatch(Encoding.Unicode.GetString(payload, HeadersLength(payload), payload.Length - HeadersLength(payload))));
+                Respond(w, 0xFD, () => engine.RunBatch(Encoding.Unicode.GetString(payload[HeadersLength(payload)..])));
                 break;
             case 0x03: // RPC
                 Respond(w, 0xFE, () => Call(payload));
