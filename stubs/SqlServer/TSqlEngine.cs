@@ -20,7 +20,7 @@ public sealed class TSqlEngine
         ["SCOPE_IDENTITY"] = "last_insert_rowid",
     };
 
-    readonly SqliteConnection db = new("Data Source=:memory:");
+    readonly SqliteConnection db = new("Data Source=:memory:;Foreign Keys=True");
     readonly Dictionary<string, CreateProcedureStatement> procedures = new(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<string, List<(string Name, string Type)>> tables = new(StringComparer.OrdinalIgnoreCase);
 
@@ -38,8 +38,17 @@ public sealed class TSqlEngine
         if (errors.Count > 0)
             throw new InvalidOperationException($"Incorrect syntax near line {errors[0].Line}: {errors[0].Message}");
         var results = new List<object>();
-        foreach (var batch in ((TSqlScript)script).Batches)
-            Run(batch.Statements, new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase), results);
+        try
+        {
+            foreach (var batch in ((TSqlScript)script).Batches)
+                Run(batch.Statements, new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase), results);
+        }
+        catch when (SQLitePCL.raw.sqlite3_get_autocommit(db.Handle) == 0)
+        {
+            // An error ends the batch and rolls back its open transaction, as with SET XACT_ABORT ON.
+            Scalar("ROLLBACK", []);
+            throw;
+        }
         return results;
     }
 
@@ -96,6 +105,11 @@ public sealed class TSqlEngine
                 break;
             case ExecuteStatement { ExecuteSpecification.ExecutableEntity: ExecutableStringList text }:
                 results.AddRange(RunBatch(string.Concat(text.Strings.Select(s => Scalar("SELECT " + Translate(s), vars)))));
+                break;
+            case PredicateSetStatement { Options: SetOptions.XactAbort, IsOn: true }:
+                break;
+            case BeginTransactionStatement or CommitTransactionStatement:
+                Scalar(statement is BeginTransactionStatement ? "BEGIN" : "COMMIT", vars);
                 break;
             case CreateProcedureStatement procedure:
                 procedures[procedure.ProcedureReference.Name.BaseIdentifier.Value] = procedure;
