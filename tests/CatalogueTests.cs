@@ -87,7 +87,9 @@ namespace WHS.Tests
 
             products.saveProductCategory(id, other + ",x", 1, ref result);
             Assert.False(result.success);
-            Assert.Equal(new long[] { other }, Links(id));
+            products.saveProductCategory(id, "", 1, ref result);
+            Make.Ok(result);
+            Assert.Equal(new long[] { tools, sale }, Links(id));
         }
 
         [Fact]

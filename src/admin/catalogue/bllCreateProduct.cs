@@ -184,9 +184,9 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.catalogue
             {
                 DataAccess.DBAccess objDBAccess = new DataAccess.DBAccess();
                
-                // Split always returns at least one element, so the delete below always runs. An
-                // empty string gives a single empty element.
-                string[] category = categoryIds.Split(',');              
+                // Every id is converted before the delete, so a non-numeric id changes nothing. An
+                // empty list gives no ids, and the product keeps its links.
+                int[] category = Array.ConvertAll(categoryIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), Convert.ToInt32);
 
                 if (category.Length > 0)
                 {
@@ -195,9 +195,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.catalogue
                 }
 
 
-                // Each id is sent in the order given, and duplicates are sent again. A non-numeric
-                // or empty element makes Convert.ToInt32 throw after the delete has already run,
-                // so earlier ids stay linked and later ones are skipped.
+                // Each id is sent in the order given, and duplicates are sent again.
                 for (int i = 0; i < category.Length; i++)
                 {
                     SqlParameter[] objMyParams = new SqlParameter[4];
@@ -211,7 +209,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.catalogue
                     // InsertUpdateProductCategory.
                     objMyParams[0].Value = 2;
                     objMyParams[1].Value = productId;
-                    objMyParams[2].Value = Convert.ToInt32(category[i]);
+                    objMyParams[2].Value = category[i];
                     objMyParams[3].Value = userId;
 
                     objDBAccess.RunSP("InsertUpdateProductCategory", objMyParams);
