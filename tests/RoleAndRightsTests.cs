@@ -83,18 +83,28 @@ namespace WHS.Tests
             Assert.Equal(new long[] { 1, 2 }, Rights(roleId, "R"));
             Assert.Equal(new long[] { 1, 2 }, Rights(userId, "U"));
             Assert.Equal(new long[] { 6, 7 }, Rights(otherId, "U"));
+
+            rights.saveUserRights(otherId, "", ref result);
+            Make.Ok(result);
+            Assert.Empty(Rights(otherId, "U"));
         }
 
         [Fact]
-        public void EmptyRoleRightsFailAfterClearingTheRole()
+        public void BadRoleRightsChangeNothingAndEmptyOnesClearTheRoleAndItsUsers()
         {
             int roleId = Make.Role("Cleaner");
+            int userId = Make.User("cleaner1", roleId);
             rights.saveRoleRights(roleId, "3", ref result);
             Make.Ok(result);
 
-            rights.saveRoleRights(roleId, "", ref result);
+            rights.saveRoleRights(roleId, "4,x", ref result);
             Assert.False(result.success);
+            Assert.Equal(new long[] { 3 }, Rights(roleId, "R"));
+
+            rights.saveRoleRights(roleId, "", ref result);
+            Make.Ok(result);
             Assert.Empty(Rights(roleId, "R"));
+            Assert.Empty(Rights(userId, "U"));
         }
     }
 }

@@ -80,8 +80,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
 
                     
 
+                    // The ids are converted before the delete, so a non-numeric id changes nothing;
+                    // an empty list gives no ids and clears the rights.
+                    long[] _rightIds = Array.ConvertAll(rightsIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), Convert.ToInt64);
                     dbAccess.RunSQL(strSql);
-                    string[] _rightIds = rightsIds.Split(',');
                     for (int i = 0; i < _rightIds.Length; i++)
 	                {
 		                System.Data.SqlClient.SqlParameter[] procParams;
@@ -133,8 +135,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
 
                    
 
+                    // The ids are converted before the delete, so a non-numeric id changes nothing;
+                    // an empty list gives no ids and clears the rights.
+                    long[] _rightIds = Array.ConvertAll(rightsIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), Convert.ToInt64);
                     dbAccess.RunSQL(strSql);
-                    string[] _rightIds = rightsIds.Split(',');
                     for (int i = 0; i < _rightIds.Length; i++)
 	                {
 		                System.Data.SqlClient.SqlParameter[] procParams;
