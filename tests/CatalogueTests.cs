@@ -107,17 +107,32 @@ namespace WHS.Tests
             Assert.Equal(40L, Make.Row(listing.getAllProducts(ref result), "Id", (long)id)["quantity"]);
         }
 
+        int WithImageAndLink(string name)
+        {
+            int id = Make.Product(name);
+            products.saveProductImage(new bllCreateProduct.structProductImages { ProductId = id, Name = name + ".png", IsPrimary = "Y" }, ref result);
+            products.saveProductCategory(id, Make.Category(name + "s").ToString(), 1, ref result);
+            return id;
+        }
+
         [Fact]
         public void DeletedProductTakesItsImagesAndLinks()
         {
-            int id = Make.Product("Bucket");
-            products.saveProductImage(new bllCreateProduct.structProductImages { ProductId = id, Name = "bucket.png", IsPrimary = "Y" }, ref result);
-            products.saveProductCategory(id, Make.Category("Buckets").ToString(), 1, ref result);
+            int id = WithImageAndLink("Bucket");
             listing.deleteProduct(id.ToString(), ref result);
             Make.Ok(result);
             Assert.Empty(listing.getProductDetails(id, ref result).Tables[0].Rows);
             Assert.Empty(listing.getProductImages(id, ref result, false).Tables[0].Rows);
             Assert.Empty(Links(id));
+
+            int ordered = WithImageAndLink("Mop");
+            var db = new DORROVIA.WHS.DataAccess.DBAccess();
+            db.RunSQL("CREATE TABLE OrderLine (ProductId BIGINT REFERENCES Product(Id))");
+            db.RunSQL("INSERT INTO OrderLine (ProductId) SELECT MAX(Id) FROM Product");
+            listing.deleteProduct(ordered.ToString(), ref result);
+            Assert.False(result.success);
+            Assert.Single(listing.getProductImages(ordered, ref result, false).Tables[0].Rows);
+            Assert.Single(Links(ordered));
         }
 
         [Fact]

@@ -121,9 +121,8 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.catalogue
             DataAccess.DBAccess dbAccess = new DataAccess.DBAccess();
             try
             {
-                dbAccess.RunSQL(strSql);
-                dbAccess.RunSQL(strSql1);
-                dbAccess.RunSQL(strSql2);
+                // One transaction: if the product can't be deleted, it keeps its images and links.
+                dbAccess.RunSQL("SET XACT_ABORT ON BEGIN TRANSACTION " + strSql + " " + strSql1 + " " + strSql2 + " COMMIT TRANSACTION");
                
             }
             catch (Exception ex)
