@@ -12,10 +12,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
             string strSql = "SELECT Id,Name FROM UserRoles";
             strSql += " WHERE Status = 1";
             strSql += " ORDER BY Name";
-            System.Data.DataSet dsUsers = new System.Data.DataSet();
+            System.Data.DataSet dsRoles = new System.Data.DataSet();
             try
             {
-                dsUsers = dbAccess.RunSQLReturnDS(strSql);
+                dsRoles = dbAccess.RunSQLReturnDS(strSql);
                
             }
             catch (Exception ex)
@@ -23,7 +23,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dsUsers;
+            return dsRoles;
         }
         public System.Data.DataSet getAllRights(ref Common.AppResultSet appResultSet)
         {
@@ -32,10 +32,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
             DataAccess.DBAccess dbAccess = new DataAccess.DBAccess();
             string strSql = "SELECT Id,Name,ISNULL(ParentRightsId,0) AS ParentRightsId FROM Rights";
             strSql += " ORDER BY Name";
-            System.Data.DataSet dsUsers = new System.Data.DataSet();
+            System.Data.DataSet dsRights = new System.Data.DataSet();
             try
             {
-                dsUsers = dbAccess.RunSQLReturnDS(strSql);
+                dsRights = dbAccess.RunSQLReturnDS(strSql);
                
             }
             catch (Exception ex)
@@ -43,7 +43,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dsUsers;
+            return dsRights;
         }
         public System.Data.DataSet getUserRoleRights(int id, string rightsType, ref Common.AppResultSet appResultSet)
         {
@@ -53,10 +53,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
             string strSql = "SELECT RightsId FROM UserRoleRights";
             
                 strSql +=" WHERE UserRoleId='" + id + "' AND  Type='" + (rightsType ?? string.Empty).Replace("'", "''") + "'";
-            System.Data.DataSet dsUsers = new System.Data.DataSet();
+            System.Data.DataSet dsRights = new System.Data.DataSet();
             try
             {
-                dsUsers = dbAccess.RunSQLReturnDS(strSql);
+                dsRights = dbAccess.RunSQLReturnDS(strSql);
                
             }
             catch (Exception ex)
@@ -64,7 +64,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dsUsers;
+            return dsRights;
         }
 
         public void saveRoleRights(int RoleId, string rightsIds,ref Common.AppResultSet appResultSet)

@@ -41,10 +41,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
             System.Data.SqlClient.SqlParameter[] procParams = new System.Data.SqlClient.SqlParameter[1];
             procParams[0] = new System.Data.SqlClient.SqlParameter("@TblName", "UserRoles");
            
-            System.Data.DataTable dtCategories = new System.Data.DataTable();
+            System.Data.DataTable dtRoles = new System.Data.DataTable();
             try
             {
-                dtCategories = dbAccess.RunSPReturnDataTable("CommonSelection", procParams);
+                dtRoles = dbAccess.RunSPReturnDataTable("CommonSelection", procParams);
                
             }
             catch (Exception ex)
@@ -52,7 +52,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dtCategories;
+            return dtRoles;
         }
 
         public void saveUser(structUser structUser, ref Common.AppResultSet appResultSet)
@@ -133,10 +133,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
             procParams[0] = new System.Data.SqlClient.SqlParameter("@ID", id);
 
             DataAccess.DBAccess dbAccess = new DataAccess.DBAccess();
-            System.Data.DataTable dtCategories = new System.Data.DataTable();
+            System.Data.DataTable dtUser = new System.Data.DataTable();
             try
             {
-                dtCategories = dbAccess.RunSPReturnDataTable("FetchDetailUser", procParams);
+                dtUser = dbAccess.RunSPReturnDataTable("FetchDetailUser", procParams);
                
             }
             catch (Exception ex)
@@ -144,7 +144,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.UserManagement
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dtCategories;
+            return dtUser;
         }
     }
 }

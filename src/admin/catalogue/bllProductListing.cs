@@ -88,10 +88,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.catalogue
             {
                 strSql += " WHERE ProductId=" + Id;
             }
-            System.Data.DataSet dsProducts = new System.Data.DataSet();
+            System.Data.DataSet dsImages = new System.Data.DataSet();
             try
             {
-                dsProducts = dbAccess.RunSQLReturnDS(strSql);
+                dsImages = dbAccess.RunSQLReturnDS(strSql);
                
             }
             catch (Exception ex)
@@ -99,7 +99,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.catalogue
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dsProducts;
+            return dsImages;
         }
         public void deleteProduct(string id, ref Common.AppResultSet appResultSet)
         {

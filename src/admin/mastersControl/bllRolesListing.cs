@@ -17,10 +17,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.mastersControl
             strSql += ",CreatedOn,ModifiedOn ";
             strSql += " FROM UserRoles";
             strSql += " ORDER BY Name";
-            System.Data.DataSet dsCategories = new System.Data.DataSet();
+            System.Data.DataSet dsRoles = new System.Data.DataSet();
             try
             {
-                dsCategories = dbAccess.RunSQLReturnDS(strSql);
+                dsRoles = dbAccess.RunSQLReturnDS(strSql);
                
             }
             catch (Exception ex)
@@ -28,7 +28,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.mastersControl
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dsCategories;
+            return dsRoles;
         }
 
         public System.Data.DataSet getRolesDetails(int Id, ref Common.AppResultSet appResultSet)
@@ -39,10 +39,10 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.mastersControl
             string strSql = "SELECT Id,Name,Description,Status,CreatedOn,ModifiedOn ";
             strSql += " FROM UserRoles";
             strSql += " WHERE Id="+Id;
-            System.Data.DataSet dsCategories = new System.Data.DataSet();
+            System.Data.DataSet dsRoles = new System.Data.DataSet();
             try
             {
-                dsCategories = dbAccess.RunSQLReturnDS(strSql);
+                dsRoles = dbAccess.RunSQLReturnDS(strSql);
                
             }
             catch (Exception ex)
@@ -50,7 +50,7 @@ namespace DORROVIA.WHS.BusinessLogicLayer.admin.mastersControl
                 appResultSet.success = false;
                 appResultSet.message = ex.Message;
             }
-            return dsCategories;
+            return dsRoles;
         }
 
         public void deleteRoles(string id, ref Common.AppResultSet appResultSet)
